@@ -111,14 +111,12 @@ namespace VALVODOR.App
             if (!IsRunAsAdministrator())
             {
                 // Startup arguments never reach this point, so the elevated copy is started
-                // without any. Declining the UAC prompt makes Process.Start throw, which
-                // RestartAsAdmin turns into false.
-                if (!RestartAsAdmin())
-                {
-
-                    Shutdown();
-
-                }
+                // without any. The mutex is let go first so that the elevated copy starts as the
+                // only one, and this copy ends whether or not the UAC prompt was accepted.
+                _mutex.ReleaseMutex();
+                _mutex.Dispose();
+                RestartAsAdmin();
+                Shutdown();
                 return;
             }
 
@@ -214,7 +212,7 @@ namespace VALVODOR.App
             _trayMenu.Focus();
         }
 
-        private void ShowMainWindow()
+        internal void ShowMainWindow()
         {
             if (Current.MainWindow != null)
             {
@@ -232,7 +230,7 @@ namespace VALVODOR.App
             }
         }
 
-        private async void ExitApp()
+        internal async void ExitApp()
         {
             await VpnConnection.Instance?.DisconnectAsync();
 
