@@ -61,10 +61,7 @@ namespace Eonevpn.Core.Services
             string path = Path.Combine(BasePath, folder);
             if (!Directory.Exists(path)) return;
 
-            foreach (string file in Directory.GetFiles(path, "*", recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly))
-            {
-                DeleteFiles(new[] { file });
-            }
+            DeleteFiles(Directory.GetFiles(path, "*", recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly));
         }
     }
 }
