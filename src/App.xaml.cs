@@ -310,12 +310,12 @@ namespace VALVODOR.App
                 string filePath    = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Key", "Command.txt");
 
                 Directory.CreateDirectory(Path.GetDirectoryName(filePath));
-                // Write failures are swallowed, so a failed write gives no sign before the process
-                // shuts down.
+                // A failed write is logged before the process shuts down.
                 File.WriteAllText(filePath, commandLine);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogManager.Instance.Log("ProcessArguments Failed " + ex.Message);
             }
         }
         
@@ -325,11 +325,11 @@ namespace VALVODOR.App
             // dispatch.
             if (msg.message != ShowAppMessage) return;
 
-            // The first loaded window is used, falling back to MainWindow. If neither exists, the
-            // message is left unhandled.
-            Window window = Current.Windows.OfType<Window>()
-                               .FirstOrDefault(w => w.IsLoaded)
-                               ?? Current.MainWindow;
+            // MainWindow is used (the main window after login), falling back to the first loaded
+            // window. If neither exists, the message is left unhandled.
+            Window window = Current.MainWindow
+                               ?? Current.Windows.OfType<Window>()
+                                  .FirstOrDefault(w => w.IsLoaded);
             if (window == null) return;
 
             if (window.Visibility != Visibility.Visible)
@@ -338,14 +338,14 @@ namespace VALVODOR.App
             if (window.WindowState != WindowState.Normal)
                 window.WindowState = WindowState.Normal;
 
-            if (_window != null)
+            if (window != null)
             {
-                // The login window's Topmost setting is restored after activation, whatever it was
+                // The window's Topmost setting is restored after activation, whatever it was
                 // before.
-                bool originalTopmost = _window.Topmost;
-                _window.Topmost      = true;
-                _window.Activate();
-                _window.Topmost      = originalTopmost;
+                bool originalTopmost = window.Topmost;
+                window.Topmost       = true;
+                window.Activate();
+                window.Topmost       = originalTopmost;
             }
 
             handled = true;

@@ -175,7 +175,7 @@ namespace VALVODOR.App.Views
         private async void LoginButton_Click(object sender, RoutedEventArgs e)
         {
             string id = UserIdBox.Text.Trim() ?? string.Empty;
-            string pw = PasswordBox.Password.Trim() ?? string.Empty;
+            string pw = PasswordBox.Password ?? string.Empty;
             bool rememberId = RememberIdCheck.IsChecked ?? false;
             bool autoLogin = AutoLoginCheck.IsChecked ?? false;
             await _loginViewModel?.Login(id, pw, rememberId, autoLogin);
