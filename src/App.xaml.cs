@@ -338,15 +338,11 @@ namespace VALVODOR.App
             if (window.WindowState != WindowState.Normal)
                 window.WindowState = WindowState.Normal;
 
-            if (window != null)
-            {
-                // The window's Topmost setting is restored after activation, whatever it was
-                // before.
-                bool originalTopmost = window.Topmost;
-                window.Topmost       = true;
-                window.Activate();
-                window.Topmost       = originalTopmost;
-            }
+            // The window's Topmost setting is restored after activation, whatever it was before.
+            bool originalTopmost = window.Topmost;
+            window.Topmost       = true;
+            window.Activate();
+            window.Topmost       = originalTopmost;
 
             handled = true;
         }
