@@ -198,12 +198,11 @@ namespace VALVODOR.App
             System.Drawing.Point mousePosition;
 
             ScaleParseHelper.getMouseCursorPosition(out mousePosition);
-            Point dpiAdjustedPosition = mousePosition;
 
             // This places the menu's bottom-right corner at the cursor, then moves it 10 down. For
             // example, cursor (1900, 1060) with a 200x300 menu gives Left 1700 and Top 770.
-            _trayMenu.Left = dpiAdjustedPosition.X - _trayMenu.Width;
-            _trayMenu.Top = (dpiAdjustedPosition.Y - _trayMenu.Height) + 10;
+            _trayMenu.Left = mousePosition.X - _trayMenu.Width;
+            _trayMenu.Top = (mousePosition.Y - _trayMenu.Height) + 10;
 
             _trayMenu.Topmost = true;
             _trayMenu.Show();
