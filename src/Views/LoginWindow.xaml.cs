@@ -45,8 +45,8 @@ namespace VALVODOR.App.Views
             PasswordBox.PasswordChanged += Input_TextChanged;
 
             LoginButton.Click += LoginButton_Click;
-            SignupLink.Click += SignupLink_MouseLeftButtonDown;
-            FindAccountLink.Click += FindAccountLink_MouseLeftButtonDown;
+            SignupLink.Click += SignupLink_Click;
+            FindAccountLink.Click += FindAccountLink_Click;
 
             UserIdBox.KeyDown += LoginView_KeyDown;
             PasswordBox.KeyDown += LoginView_KeyDown;
@@ -72,8 +72,8 @@ namespace VALVODOR.App.Views
             UserIdBox.TextChanged -= Input_TextChanged;
             PasswordBox.PasswordChanged -= Input_TextChanged;
             LoginButton.Click -= LoginButton_Click;
-            SignupLink.Click -= SignupLink_MouseLeftButtonDown;
-            FindAccountLink.Click -= FindAccountLink_MouseLeftButtonDown;
+            SignupLink.Click -= SignupLink_Click;
+            FindAccountLink.Click -= FindAccountLink_Click;
             UserIdBox.KeyDown -= LoginView_KeyDown;
             PasswordBox.KeyDown -= LoginView_KeyDown;
 
@@ -191,13 +191,13 @@ namespace VALVODOR.App.Views
         }
 
         // Sign up
-        private void SignupLink_MouseLeftButtonDown(object sender, RoutedEventArgs e)
+        private void SignupLink_Click(object sender, RoutedEventArgs e)
         {
             Process.Start("https://www.vpnservice.example/signup");
         }
 
         // Find ID/Password
-        private void FindAccountLink_MouseLeftButtonDown(object sender, RoutedEventArgs e)
+        private void FindAccountLink_Click(object sender, RoutedEventArgs e)
         {
             Process.Start("https://www.vpnservice.example/find-user/id");
         }
