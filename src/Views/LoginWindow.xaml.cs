@@ -174,7 +174,7 @@ namespace VALVODOR.App.Views
 
         private async void LoginButton_Click(object sender, RoutedEventArgs e)
         {
-            string id = UserIdBox.Text.Trim() ?? string.Empty;
+            string id = UserIdBox.Text.Trim();
             string pw = PasswordBox.Password ?? string.Empty;
             bool rememberId = RememberIdCheck.IsChecked ?? false;
             bool autoLogin = AutoLoginCheck.IsChecked ?? false;
